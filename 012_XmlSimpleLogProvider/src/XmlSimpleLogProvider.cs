@@ -1,0 +1,87 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Web;
+using System.Xml;
+
+namespace XmlSimpleLogProvider
+{
+    internal class XmlSimpleLogProvider : SimpleLog.SimpleLogProvider
+    {
+        #region Declared Variables
+        private string _logFile;
+        #endregion
+
+        #region Initialization
+        public XmlSimpleLogProvider()
+        {
+        }
+
+        public override void Initialize(string name, System.Collections.Specialized.NameValueCollection configValues)
+        {
+            // The configured path is relative to the site and needs an active request to map.
+            _logFile = HttpContext.Current.Server.MapPath(configValues["logFile"]);
+            base.Initialize(name, configValues);
+        }
+        #endregion
+
+        #region Public Methods
+        public override System.Collections.ICollection GetLogList()
+        {
+            string log;
+            using (StreamReader sr = new StreamReader(_logFile))
+                log = sr.ReadToEnd();
+
+            DataTable logTable = new DataTable();
+            DataColumn logRow = new DataColumn("PageName", typeof(string));
+            logTable.Columns.Add(logRow);
+            logRow = new DataColumn("UserIP", typeof(string));
+            logTable.Columns.Add(logRow);
+            logRow = new DataColumn("Time", typeof(DateTime));
+            logTable.Columns.Add(logRow);
+
+            XmlDocument log2 = new XmlDocument();
+            // The file holds only a sequence of log elements with no root, so a root is wrapped
+            // around the text before parsing; an empty file yields an empty table.
+            log2.LoadXml("<SimpleLog>" + log + "</SimpleLog>");
+            XmlNode xnl = log2.FirstChild.FirstChild;
+            while (xnl != null)
+            {
+                DataRow dr = logTable.NewRow();
+                // Each element must carry all three attributes; a missing one throws when its
+                // Value is read.
+                dr["PageName"] = xnl.Attributes["PageName"].Value;
+                dr["UserIP"] = xnl.Attributes["UserIP"].Value;
+                dr["Time"] = DateTime.Parse(xnl.Attributes["Time"].Value);
+                logTable.Rows.Add(dr);
+                xnl = xnl.NextSibling;
+            }
+
+            return logTable.DefaultView;
+        }
+
+        public override void WriteLog(string pageName, string userHostAddress)
+        {
+            // Append mode adds each entry to the end of the file without reading it, which is why
+            // the file has no single root element.
+            using (FileStream logFile = new FileStream(_logFile, FileMode.Append))
+            {
+                StreamWriter logger = new StreamWriter(logFile);
+                logger.WriteLine();
+
+                XmlTextWriter logWriter = new XmlTextWriter(logger);
+
+                logWriter.WriteStartElement("log");
+                logWriter.WriteAttributeString("PageName", pageName);
+                logWriter.WriteAttributeString("UserIP", userHostAddress);
+                // Time is written with the current culture's format and read back by
+                // DateTime.Parse, so both must run under the same culture.
+                logWriter.WriteAttributeString("Time", DateTime.Now.ToString());
+                logWriter.WriteEndElement();
+
+                logWriter.Flush();
+            }
+        }
+        #endregion
+    }
+}
