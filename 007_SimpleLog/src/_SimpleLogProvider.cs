@@ -161,6 +161,7 @@ namespace SimpleLog
 		private static readonly ConfigurationProperty _propDefaultProvider = new ConfigurationProperty("defaultProvider", typeof(string), null, ConfigurationPropertyOptions.None);
 		private static readonly ConfigurationProperty _propProviders = new ConfigurationProperty("providers", typeof(ProviderSettingsCollection), null, ConfigurationPropertyOptions.None);
 
+		[ConfigurationProperty("providers")]
 		public ProviderSettingsCollection Providers
 		{
 			get
@@ -173,6 +174,7 @@ namespace SimpleLog
 		/// Leading and trailing spaces in defaultProvider are trimmed, so " Sql " matches a
 		/// provider named "Sql".
 		/// </summary>
+		[ConfigurationProperty("defaultProvider", DefaultValue = null)]
 		[TypeConverter(typeof(WhiteSpaceTrimStringConverter))]
 		public string DefaultProvider
 		{

@@ -11,6 +11,7 @@ namespace SqlSimpleLogProvider {
   /// SQL Server 版のアクセスログ管理クラス
   /// </summary>
   internal class SqlSimpleLogProvider : SimpleLogProvider {
+    private string _connectionString;
 
     /// <summary>
     /// コンストラクタ

@@ -9,6 +9,8 @@ namespace SqlSimpleLogProvider
 {
     class SqlSimpleLogProvider : SimpleLogProvider
     {
+        private string _connectionString;
+
         public SqlSimpleLogProvider() : base() { }
 
         public override void Initialize(string name, NameValueCollection configValues)
