@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
+using System.Data;
 using System.Configuration.Provider;
 using Xunit;
 
@@ -10,7 +12,7 @@ namespace Backend.Tests
         static string Configuration(string simpleLog)
         {
             return Isolated.SimpleLogSection
-                + "<connectionStrings><add name='Log' connectionString='Data Source=127.0.0.1,1'/></connectionStrings>"
+                + "<connectionStrings><add name='Log' connectionString='" + StandIn.ConnectionString + "'/></connectionStrings>"
                 + "<system.web>" + simpleLog + "</system.web>";
         }
 
@@ -48,6 +50,28 @@ namespace Backend.Tests
                 Configuration("<SimpleLog defaultProvider='Xml'>" + Providers + "</SimpleLog>"), twice));
             Assert.Equal(typeof(ProviderException).Name + ":SimpleLog 프로바이더의 구성이 올바르지 않습니다.", Isolated.Run(
                 Configuration("<SimpleLog defaultProvider='Sql'><providers/></SimpleLog>"), twice));
+        }
+    
+        [Fact]
+        public void SqlProviderWritesAndListsVisits()
+        {
+            DateTime before = DateTime.Now.AddSeconds(-1);
+            string list = Isolated.Run(Configuration("<SimpleLog defaultProvider='Sql'>" + Providers + "</SimpleLog>"), () =>
+            {
+                SimpleLog.SimpleLog.WriteLog("/sql/one.aspx", "10.1.2.3");
+                SimpleLog.SimpleLog.WriteLog("/sql/two.aspx", "10.1.2.4");
+                List<string> found = new List<string>();
+                foreach (DataRowView row in SimpleLog.SimpleLog.GetLogList())
+                    if (((string)row["PageName"]).StartsWith("/sql/"))
+                        found.Add(row["PageName"] + " " + row["UserIP"] + " " + ((DateTime)row["Time"]).Ticks);
+                return string.Join("\n", found);
+            });
+            string[] rows = list.Split('\n');
+            Assert.Equal(2, rows.Length);
+            Assert.StartsWith("/sql/one.aspx 10.1.2.3 ", rows[0]);
+            Assert.StartsWith("/sql/two.aspx 10.1.2.4 ", rows[1]);
+            foreach (string row in rows)
+                Assert.InRange(new DateTime(long.Parse(row.Split(' ')[2])), before, DateTime.Now);
         }
     }
 }
