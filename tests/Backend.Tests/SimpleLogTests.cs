@@ -9,10 +9,12 @@ namespace Backend.Tests
 {
     public class SimpleLogTests
     {
+        static readonly string Database = StandIn.Start();
+
         static string Configuration(string simpleLog)
         {
             return Isolated.SimpleLogSection
-                + "<connectionStrings><add name='Log' connectionString='" + StandIn.ConnectionString + "'/></connectionStrings>"
+                + "<connectionStrings><add name='Log' connectionString='" + Database + "'/></connectionStrings>"
                 + "<system.web>" + simpleLog + "</system.web>";
         }
 
