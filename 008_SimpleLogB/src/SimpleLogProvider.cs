@@ -47,7 +47,8 @@ namespace SimpleLogB
 				}	
 			}
 				
-			object[] paramValues = {providerAttributes.Name, providerAttributes.Attributes};
+			// Each provider gets a copy, since ProviderBase.Initialize removes "description" from it.
+			object[] paramValues = {providerAttributes.Name, new NameValueCollection(providerAttributes.Attributes)};
 			ConstructorInfo constructor = (ConstructorInfo) cache[cacheKey];
 			return (SimpleLogProvider) constructor.Invoke(paramValues);
 		}
