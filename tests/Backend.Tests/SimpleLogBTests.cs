@@ -9,7 +9,7 @@ namespace Backend.Tests
     {
         static Site SiteB(string defaultProvider)
         {
-            return new Site(StandIn.Start(), "tests/Backend.Tests/SiteB",
+            return new Site(StandIn.Start(), "SiteB",
                 c => c.Replace("defaultProvider=\"Sql\"", "defaultProvider=\"" + defaultProvider + "\""));
         }
 

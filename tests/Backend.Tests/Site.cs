@@ -4,16 +4,17 @@ using System.IO;
 
 namespace Backend.Tests
 {
-    /// <summary>A copy of a site with the example's bin/, served one request at a time by the example's host.</summary>
+    /// <summary>A copy of the example site, served one request at a time by the example's host.</summary>
     public class Site
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "site-" + Guid.NewGuid().ToString("N"));
 
-        /// <summary>Copies the example site, or a site under tests/ with the example's bin/, pointing it at the stand-in.</summary>
-        public Site(string connectionString, string from = "example/site", Func<string, string> editWebConfig = null)
+        /// <summary>Copies the example site, with a folder under tests/ over it, pointing it at the stand-in.</summary>
+        public Site(string connectionString, string overlay = null, Func<string, string> editWebConfig = null)
         {
-            Copy(Path.Combine(StandIn.Root, from), Dir);
-            Copy(Path.Combine(StandIn.Root, "example", "site", "bin"), Path.Combine(Dir, "bin"));
+            Copy(Path.Combine(StandIn.Root, "example", "site"), Dir);
+            if (overlay != null)
+                Copy(Path.Combine(StandIn.Root, "tests", "Backend.Tests", overlay), Dir);
             string webConfig = Path.Combine(Dir, "web.config");
             string text = File.ReadAllText(webConfig).Replace(
                 "Data Source=127.0.0.1,14330;User ID=sa;Password=stand-in;Initial Catalog=Backend", connectionString);
