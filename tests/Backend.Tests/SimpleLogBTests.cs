@@ -17,14 +17,14 @@ namespace Backend.Tests
         public void WritesAndListsVisitsInSqlServer()
         {
             Site site = SiteB("Sql");
-            DateTime before = DateTime.Now.AddSeconds(-1);
+            DateTime before = DateTime.Now.AddSeconds(-1);  // the page shows whole seconds
             site.Request("/Default.aspx");
             string page = site.Request("/Default.aspx");
             Assert.Contains("<p>Sql: visits in SQL Server</p>", page);
             MatchCollection rows = Regex.Matches(page, "<tr><td>/Default.aspx</td><td>127.0.0.1</td><td>(.*)</td></tr>");
             Assert.Equal(2, rows.Count);
             foreach (Match row in rows)
-                Assert.InRange(DateTime.Parse(row.Groups[1].Value), before.AddSeconds(-1), DateTime.Now);
+                Assert.InRange(DateTime.Parse(row.Groups[1].Value), before, DateTime.Now);
         }
 
         [Fact]

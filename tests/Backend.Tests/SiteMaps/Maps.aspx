@@ -43,7 +43,7 @@
     generalEdit.Initialize("GeneralEdit", settings);
     Dump("General in edit mode", generalEdit.RootNode, "");
     SqlSiteMapProvider.SqlSiteMapProvider ssmEdit = new SqlSiteMapProvider.SqlSiteMapProvider(false);
-    settings["connectionStringName"] = "MainDB";
+    settings["connectionStringName"] = "MainDB";  // GeneralSiteMapProvider.Initialize removed it
     ssmEdit.Initialize("SsmEdit", settings);
     Dump("Ssm in edit mode", ssmEdit.RootNode, "");
 
