@@ -28,7 +28,7 @@ namespace Backend.Tests
             string page = ExampleSite().Request("/Default.aspx");
             Assert.Contains("선택된 프로바이더 : BasicProviderOne", page);
             Assert.Contains("외부 어셈블리의 클래스입니다.", page);
-            Assert.Matches("<td>/Default.aspx</td><td>127.0.0.1</td>", page);
+            Assert.Contains("<td>/Default.aspx</td><td>127.0.0.1</td>", page);
             Assert.Contains("<li><a href=\"/Default.aspx\">Home</a><ul><li><a href=\"/Board/List.aspx?board=7\">Notice board</a><ul>"
                 + "<li><a href=\"/Board/Content.aspx?board=7&no=3\">post 3(writer3)</a><ul></ul></li>"
                 + "<li><a href=\"/Board/Content.aspx?board=7&no=2\">post 2(writer2)</a><ul></ul></li></ul></li>"
