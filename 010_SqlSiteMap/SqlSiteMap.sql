@@ -3,7 +3,7 @@
 CREATE TABLE SiteMap (
     id int NOT NULL PRIMARY KEY,
     parentId int NOT NULL,
-    url nvarchar(200) NOT NULL,
+    url nvarchar(200) NULL,
     title nvarchar(100) NOT NULL,
     description nvarchar(200) NULL,
     iconFile nvarchar(200) NULL,

@@ -196,29 +196,36 @@ namespace SqlSiteMap
             SqlCommand cmd = new SqlCommand("SM_GetBoardInfoByNo", conn);
             cmd.CommandType = CommandType.StoredProcedure;
             cmd.Parameters.Add(new SqlParameter("@no", SqlDbType.Int)).Value = this._boardNo;
-            conn.Open();
-            SqlDataReader reader = cmd.ExecuteReader();
-            if (reader.Read())
+            SqlDataReader reader = null;
+            try
             {
-                // Url 프로퍼티, Title 프로퍼티, 게시글 데이터 테이블 이름
-                base.Url  = prov.BoardRelativeDirectory + "List.aspx?board=" + this._boardNo;
-                base.Title = (string)reader["subject"];
-                this._dataTable = (string)reader["tableName"];
-                this._available = true;
-            }
-            else
-            {
-                // A board that is not found still shows, with an error title and open to all
-                // roles.
-                this._available = false;
+                conn.Open();
+                reader = cmd.ExecuteReader();
+                if (reader.Read())
+                {
+                    // Url 프로퍼티, Title 프로퍼티, 게시글 데이터 테이블 이름
+                    base.Url  = prov.BoardRelativeDirectory + "List.aspx?board=" + this._boardNo;
+                    base.Title = (string)reader["subject"];
+                    this._dataTable = (string)reader["tableName"];
+                    this._available = true;
+                }
+                else
+                {
+                    // A board that is not found still shows, with an error title and open to all
+                    // roles.
+                    this._available = false;
 
-                base.Title = "<i>지정된 게시판을 찾을 수 없습니다.</i>(id=" + this.Id + ")";
-                ArrayList roles = new ArrayList(1);
-                roles.Add("*");
-                this.Roles = roles;
+                    base.Title = "<i>지정된 게시판을 찾을 수 없습니다.</i>(id=" + this.Id + ")";
+                    ArrayList roles = new ArrayList(1);
+                    roles.Add("*");
+                    this.Roles = roles;
+                }
             }
-            reader.Close();
-            conn.Close();
+            finally
+            {
+                if (reader != null) reader.Close();
+                conn.Close();
+            }
 
             this._initialized = true;
         }
@@ -233,8 +240,13 @@ namespace SqlSiteMap
                 else if (this._childNodesDisplayMode == ChildNodesDisplayMode.SupportSiteMapPath)
                     return this._childNodes;
 
-                // Each read requeries the database, so the list always shows the newest posts.
-                this._childNodes.Clear();
+                // A board that is not found has no posts to list; _childNodes stays empty.
+                if (!this._available)
+                    return SiteMapNodeCollection.ReadOnly(this._childNodes);
+
+                // Each read requeries the database into a collection of its own, so the list always
+                // shows the newest posts and a list already returned does not change.
+                SiteMapNodeCollection childNodes = new SiteMapNodeCollection(this._maximumChildNodes);
 
                 string url = this._contentPagePath + "?board=" + this._boardNo;
 
@@ -262,7 +274,7 @@ namespace SqlSiteMap
                         node.Title = (string)reader["title"] + "(" + (string)reader["writerName"] + ")";
                         node.Url = url + "&no=" + id;
                         node.SetEditable(false);
-                        this._childNodes.Add(node);
+                        childNodes.Add(node);
                     }
                 }
                 finally
@@ -271,8 +283,8 @@ namespace SqlSiteMap
                     conn.Close();
                 }
 
-                // A read-only wrapper keeps callers from changing the shared collection.
-                return SiteMapNodeCollection.ReadOnly(this._childNodes);
+                // A read-only wrapper keeps callers from changing the collection.
+                return SiteMapNodeCollection.ReadOnly(childNodes);
             }
             set
             {

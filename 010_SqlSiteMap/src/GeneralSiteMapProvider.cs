@@ -114,63 +114,70 @@ namespace SqlSiteMap
                 // in edit mode every entry is loaded.
                 cmd.Parameters.Add("@checkVisible", SqlDbType.Bit).Value = this._isNotEditMode;
 
-                conn.Open();
-                SqlDataReader reader = cmd.ExecuteReader();
-                // Only the first row is used as root; with no row the root stays null and an empty
-                // site map is returned.
-                if (reader.Read())
+                SqlDataReader reader = null;
+
+                try
                 {
-                    rootNodeId = (int)reader["id"];
-                    string url = (string)reader["url"];
-
-                    // The database id doubles as the node key, so ids must be unique across the
-                    // whole tree.
-                    string key = rootNodeId.ToString();
-                    string classParam = reader["classParam"] == DBNull.Value ? null : (string)reader["classParam"];
-                    string nodeObjectParam = reader["nodeObjectParam"] == DBNull.Value ? null : (string)reader["nodeObjectParam"];
-
-                    this._rootNode = CreateSiteMapNodeObject(
-                        (string)reader["objectName"], rootNodeId, key, classParam, nodeObjectParam);
-
-                    this._rootNode.Url = url;
-                    // An empty URL is stored as null so several URL-less nodes do not clash in the
-                    // provider's URL index.
-                    if (this._rootNode.Url.Equals(string.Empty)) this._rootNode.Url = null;
-
-                    this._rootNode.Title = (string)reader["title"];
-                    this._rootNode.Description = reader["description"] == DBNull.Value ? "" : (string)reader["description"];
-                    this._rootNode.IconFile = reader["iconFile"] == DBNull.Value ? "" : (string)reader["iconFile"];
-                    this._rootNode.MenuOrder = (Int16)reader["menuOrder"];
-                    this._rootNode.ParentId = (int)reader["parentId"];
-
-                    if (reader["roles"] != DBNull.Value)
+                    conn.Open();
+                    reader = cmd.ExecuteReader();
+                    // Only the first row is used as root; with no row the root stays null and an empty
+                    // site map is returned.
+                    if (reader.Read())
                     {
-                        ArrayList roles = new ArrayList(5);
-                        // Empty entries are dropped, but kept entries are not trimmed; for example
-                        // "Admin, User" gives "Admin" and " User".
-                        foreach (string role in ((string)reader["roles"]).Split(','))
-                            if (!role.Trim().Equals(string.Empty))
-                                roles.Add(role);
-                        this._rootNode.Roles = roles;
+                        rootNodeId = (int)reader["id"];
+                        string url = reader["url"] == DBNull.Value ? null : (string)reader["url"];
+
+                        // The database id doubles as the node key, so ids must be unique across the
+                        // whole tree.
+                        string key = rootNodeId.ToString();
+                        string classParam = reader["classParam"] == DBNull.Value ? null : (string)reader["classParam"];
+                        string nodeObjectParam = reader["nodeObjectParam"] == DBNull.Value ? null : (string)reader["nodeObjectParam"];
+
+                        this._rootNode = CreateSiteMapNodeObject(
+                            (string)reader["objectName"], rootNodeId, key, classParam, nodeObjectParam);
+
+                        this._rootNode.Url = url;
+                        // An empty URL is stored as null so several URL-less nodes do not clash in the
+                        // provider's URL index.
+                        if (string.IsNullOrEmpty(this._rootNode.Url)) this._rootNode.Url = null;
+
+                        this._rootNode.Title = (string)reader["title"];
+                        this._rootNode.Description = reader["description"] == DBNull.Value ? "" : (string)reader["description"];
+                        this._rootNode.IconFile = reader["iconFile"] == DBNull.Value ? "" : (string)reader["iconFile"];
+                        this._rootNode.MenuOrder = (Int16)reader["menuOrder"];
+                        this._rootNode.ParentId = (int)reader["parentId"];
+
+                        if (reader["roles"] != DBNull.Value)
+                        {
+                            ArrayList roles = new ArrayList(5);
+                            // Empty entries are dropped and kept entries are trimmed; for example
+                            // "Admin, User" gives "Admin" and "User".
+                            foreach (string role in ((string)reader["roles"]).Split(','))
+                                if (!role.Trim().Equals(string.Empty))
+                                    roles.Add(role.Trim());
+                            this._rootNode.Roles = roles;
+                        }
+
+                        // With the option on, a node without roles is opened to all users through the
+                        // "*" role.
+                        if (this._allowAllUserIfEmptyUrl && (this._rootNode.Roles == null || this._rootNode.Roles.Count == 0))
+                        {
+                            ArrayList roles = new ArrayList(1);
+                            roles.Add("*");
+                            this._rootNode.Roles = roles;
+                        }
+
+                        this._rootNode.Visible = (bool)reader["visible"];
+                        this._rootNode.ReadOnly = this._isNotEditMode;
+
+                        this.AddNode(this._rootNode);
                     }
-
-                    // With the option on, a node without roles is opened to all users through the
-                    // "*" role.
-                    if (this._allowAllUserIfEmptyUrl && (this._rootNode.Roles == null || this._rootNode.Roles.Count == 0))
-                    {
-                        ArrayList roles = new ArrayList(1);
-                        roles.Add("*");
-                        this._rootNode.Roles = roles;
-                    }
-
-                    this._rootNode.Visible = (bool)reader["visible"];
-                    this._rootNode.ReadOnly = this._isNotEditMode;
-
-                    this.AddNode(this._rootNode);
                 }
-
-                reader.Close();
-                conn.Close();
+                finally
+                {
+                    if (reader != null) reader.Close();
+                    conn.Close();
+                }
 
                 // 에러 또는 rootNode가 잘못 지정됨. 비어있는 SiteMap을 반환
                 if (this._rootNode != null)
@@ -228,9 +235,8 @@ namespace SqlSiteMap
                 if (node.PropertyChangable && string.IsNullOrEmpty(node.Url))
                 {
                     node.Url = url;
-                    // Throws NullReferenceException when the url column is null, because node.Url
-                    // is then null.
-                    if (node.Url.Equals(string.Empty)) node.Url = null;
+                    // A null url column leaves Url null; an empty one is stored as null.
+                    if (string.IsNullOrEmpty(node.Url)) node.Url = null;
                 }
 
                 if (node.PropertyChangable && string.IsNullOrEmpty(node.Title))
@@ -250,7 +256,7 @@ namespace SqlSiteMap
                     ArrayList roles = new ArrayList(5);
                     foreach (string role in ((string)childNodeRow["roles"]).Split(','))
                         if (!role.Trim().Equals(string.Empty))
-                            roles.Add(role);
+                            roles.Add(role.Trim());
                     node.Roles = roles;
                 }
 

@@ -12,12 +12,14 @@ namespace Backend.Tests
         {
             string db = StandIn.Start();
             StandIn.Node(db, 1, 0, "~/Default.aspx", "Home", 0, true, "GeneralSiteMapNode", "Admin, User");
-            StandIn.Node(db, 2, 1, "~/Guide.aspx", "Guide", 2, true, "GeneralSiteMapNode");
+            StandIn.Node(db, 2, 1, "~/Guide.aspx", "Guide", 2, true, "GeneralSiteMapNode", "Admin, User");
             StandIn.Node(db, 3, 2, "~/Hidden.aspx", "Hidden", 0, false, "GeneralSiteMapNode");
             StandIn.Node(db, 4, 1, "", "", 1, true, "BoardSiteMapNode", null, "boardNo=1;maximumChildNodes=2");
             StandIn.Node(db, 5, 4, "~/Under.aspx", "Under board", 0, true, "GeneralSiteMapNode");
             StandIn.Node(db, 6, 1, "", "", 3, true, "BoardSiteMapNode", null, "boardNo=99;childNodesDisplayMode=None");
             StandIn.Node(db, 7, 1, "", "", 4, true, "BoardSiteMapNode", null, "boardNo=2;childNodesDisplayMode=None");
+            StandIn.Node(db, 8, 1, null, "No link", 5, true, "GeneralSiteMapNode");
+            StandIn.Node(db, 9, 1, "", "", 6, true, "BoardSiteMapNode", null, "boardNo=98");
             StandIn.Execute(db, "INSERT INTO Board (no, subject, tableName) VALUES (1, @p0, @p1), (2, @p2, @p1)", "Free board", "BoardPost", "Q and A");
             for (int no = 1; no <= 3; no++)
                 StandIn.Execute(db, "INSERT INTO BoardPost (no, title, writerName, regDate) VALUES (@p0, @p1, @p2, @p3)",
@@ -27,24 +29,28 @@ namespace Backend.Tests
             StandIn.SsmNode(db, 3, 1, "~/Draft.aspx", "Draft", 1, false);
 
             string general = @"
-Home ~/Default.aspx Admin| User ro
+Home ~/Default.aspx Admin|User ro
   Free board ~/Board/List.aspx?board=1  ro
     post 3(writer3) ~/Board/Content.aspx?board=1&no=3  rw
     post 2(writer2) ~/Board/Content.aspx?board=1&no=2  rw
-  Guide ~/Guide.aspx  ro
+  Guide ~/Guide.aspx Admin|User ro
   <i>지정된 게시판을 찾을 수 없습니다.</i>(id=6)  * ro
-  Q and A ~/Board/List.aspx?board=2  ro";
+  Q and A ~/Board/List.aspx?board=2  ro
+  No link   ro
+  <i>지정된 게시판을 찾을 수 없습니다.</i>(id=9)  * ro";
             Assert.Equal(("General:" + general + @"
 Ssm:
 Start ~/Default.aspx  ro
   About ~/About.aspx  ro
 General in edit mode:
-Home ~/Default.aspx Admin| User rw
+Home ~/Default.aspx Admin|User rw
   Free board ~/Board/List.aspx?board=1 * rw (children not listed)
-  Guide ~/Guide.aspx * rw
+  Guide ~/Guide.aspx Admin|User rw
     Hidden ~/Hidden.aspx * rw
   <i>지정된 게시판을 찾을 수 없습니다.</i>(id=6)  * rw
   Q and A ~/Board/List.aspx?board=2 * rw
+  No link  * rw
+  <i>지정된 게시판을 찾을 수 없습니다.</i>(id=9)  * rw (children not listed)
 Ssm in edit mode:
 Start ~/Default.aspx  rw
   Draft ~/Draft.aspx  rw
@@ -55,7 +61,8 @@ Ssm updated:
 Start ~/Default.aspx  ro
   About ~/About.aspx  ro
   Added ~/Added.aspx  ro
-Connection strings: MainDB MainDB").Replace("\r", ""), new Site(db, "SiteMaps").Request("/Maps.aspx").Trim());
+Connection strings: MainDB MainDB
+Posts read before post 4 was added: post 3(writer3), post 2(writer2); after: post 4(writer4), post 3(writer3)").Replace("\r", ""), new Site(db, "SiteMaps").Request("/Maps.aspx").Trim());
         }
 
         [Fact]

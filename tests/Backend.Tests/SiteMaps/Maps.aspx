@@ -57,4 +57,12 @@
     Dump("Ssm updated", ssm.RootNode, "");
     Response.Write("Connection strings: " + SqlSiteMap.ProviderHelper.GetConnectionStringName(general) + " "
         + SqlSiteMapProvider.ProviderHelper.GetConnectionStringName(ssm));
+
+    // A board's posts, once read, stay as they were when a later read finds a new post.
+    SiteMapNode board = general.RootNode.ChildNodes[0];
+    SiteMapNodeCollection posts = board.ChildNodes;
+    Insert("INSERT INTO BoardPost (no, title, writerName, regDate) VALUES (@p0, @p1, @p2, @p3)", 4, "post 4", "writer4", new DateTime(2026, 1, 4));
+    SiteMapNodeCollection newerPosts = board.ChildNodes;
+    Response.Write("\nPosts read before post 4 was added: " + string.Join(", ", posts.Cast<SiteMapNode>().Select(post => post.Title))
+        + "; after: " + string.Join(", ", newerPosts.Cast<SiteMapNode>().Select(post => post.Title)));
 %>
