@@ -28,9 +28,13 @@ namespace XmlSimpleLogProvider
         #region Public Methods
         public override System.Collections.ICollection GetLogList()
         {
-            string log;
-            using (StreamReader sr = new StreamReader(_logFile))
-                log = sr.ReadToEnd();
+            // The lock keeps a write from opening the file while it is read; before the first
+            // entry there is no file, and the list is empty.
+            string log = "";
+            lock (this)
+                if (File.Exists(_logFile))
+                    using (StreamReader sr = new StreamReader(_logFile))
+                        log = sr.ReadToEnd();
 
             DataTable logTable = new DataTable();
             DataColumn logRow = new DataColumn("PageName", typeof(string));
@@ -64,23 +68,25 @@ namespace XmlSimpleLogProvider
         {
             // Append mode adds each entry to the end of the file without reading it, which is why
             // the file has no single root element.
-            using (FileStream logFile = new FileStream(_logFile, FileMode.Append))
-            {
-                StreamWriter logger = new StreamWriter(logFile);
-                logger.WriteLine();
+            // One request at a time opens the file; a second open would fail while it is in use.
+            lock (this)
+                using (FileStream logFile = new FileStream(_logFile, FileMode.Append))
+                {
+                    StreamWriter logger = new StreamWriter(logFile);
+                    logger.WriteLine();
 
-                XmlTextWriter logWriter = new XmlTextWriter(logger);
+                    XmlTextWriter logWriter = new XmlTextWriter(logger);
 
-                logWriter.WriteStartElement("log");
-                logWriter.WriteAttributeString("PageName", pageName);
-                logWriter.WriteAttributeString("UserIP", userHostAddress);
-                // Time is written with the current culture's format and read back by
-                // DateTime.Parse, so both must run under the same culture.
-                logWriter.WriteAttributeString("Time", DateTime.Now.ToString());
-                logWriter.WriteEndElement();
+                    logWriter.WriteStartElement("log");
+                    logWriter.WriteAttributeString("PageName", pageName);
+                    logWriter.WriteAttributeString("UserIP", userHostAddress);
+                    // Time is written with the current culture's format and read back by
+                    // DateTime.Parse, so both must run under the same culture.
+                    logWriter.WriteAttributeString("Time", DateTime.Now.ToString());
+                    logWriter.WriteEndElement();
 
-                logWriter.Flush();
-            }
+                    logWriter.Flush();
+                }
         }
         #endregion
     }

@@ -51,6 +51,13 @@ namespace Backend.Tests
             Assert.Contains("Log (Xml)", page);
             Assert.Equal(2, Regex.Matches(page, "<td>/Default.aspx</td><td>127.0.0.1</td>").Count);
             Assert.Equal(2, Regex.Matches(File.ReadAllText(Path.Combine(site.Dir, "SimpleLog.xml")), "<log PageName=\"/Default.aspx\" UserIP=\"127.0.0.1\" Time=").Count);
+
+            // Requests on threads of their own log and list at the same time.
+            File.WriteAllText(Path.Combine(site.Dir, "Parallel.aspx"), "<%@ Page Language=\"C#\" %><% SimpleLog.SimpleLog.GetLogList();"
+                + " System.Threading.Tasks.Parallel.For(0, 40, i => {"
+                + " SimpleLog.SimpleLog.WriteLog(\"/Parallel.aspx\", \"127.0.0.1\"); SimpleLog.SimpleLog.GetLogList(); }); %>");
+            site.Request("/Parallel.aspx");
+            Assert.Equal(40, Regex.Matches(File.ReadAllText(Path.Combine(site.Dir, "SimpleLog.xml")), "<log PageName=\"/Parallel.aspx\"").Count);
         }
     }
 }
