@@ -49,8 +49,9 @@ namespace SqlSiteMap
         internal void UpdateSiteMap()
         {
             // Dropping the cached root is what forces BuildSiteMap to reload from the database
-            // instead of returning the old tree.
-            _rootNode = null;
+            // instead of returning the old tree; it is taken under BuildSiteMap's lock, so a build
+            // in progress finishes its tree first.
+            lock (this) _rootNode = null;
             BuildSiteMap();
         }
 

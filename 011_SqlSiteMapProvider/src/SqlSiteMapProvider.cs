@@ -210,8 +210,8 @@ namespace SqlSiteMapProvider
         /// </summary>
         internal void UpdateSiteMap()
         {
-            // Runs outside the lock, so a concurrent BuildSiteMap may still return the old tree.
-            _rootNode = null;
+            // Taken under BuildSiteMap's lock, so a build in progress finishes its tree first.
+            lock (this) _rootNode = null;
             BuildSiteMap();
         }
         #endregion
