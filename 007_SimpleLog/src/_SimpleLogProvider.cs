@@ -77,8 +77,19 @@ namespace SimpleLog
 
 			lock(s_lock)
 			{
+				// A thread that waited here while another one initialized takes that result.
+				if(s_Initialized)
+				{
+					if(s_InitializeException != null)
+						throw s_InitializeException;
+					return;
+				}
+
 				try
 				{
+					// An exception stored by an earlier attempt that threw is dropped; this attempt
+					// decides again.
+					s_InitializeException = null;
 					// Reads the "system.web/SimpleLog" section. If the section is absent, config
 					// is null and the next line throws; the catch below stores that exception and
 					// rethrows it on every later call.
@@ -117,8 +128,8 @@ namespace SimpleLog
 								);
 					}
 
-					// This is skipped when an exception is thrown inside the try, but the catch
-					// stores that exception, so a failure is still remembered.
+					// This is skipped when an exception is thrown inside the try; the catch stores
+					// that exception for this call, and the next call tries again.
 					s_Initialized = true;
 				}
 				catch(Exception e)
