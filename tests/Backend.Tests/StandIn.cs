@@ -12,9 +12,9 @@ namespace Backend.Tests
         public static string Start()
         {
             int port = SqlServerStandIn.Server.Start(0,
-                Path.Combine(Root, "009_SqlSimpleLogProvider", "SimpleLog.sql"),
-                Path.Combine(Root, "010_SqlSiteMap", "SqlSiteMap.sql"),
-                Path.Combine(Root, "011_SqlSiteMapProvider", "SqlSiteMapProvider.sql"));
+                Path.Combine(Root, "SqlSimpleLogProvider", "SimpleLog.sql"),
+                Path.Combine(Root, "SqlSiteMap", "SqlSiteMap.sql"),
+                Path.Combine(Root, "SqlSiteMapProvider", "SqlSiteMapProvider.sql"));
             return "Data Source=127.0.0.1," + port + ";User ID=sa;Password=stand-in;Initial Catalog=Backend";
         }
 
