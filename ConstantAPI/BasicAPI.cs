@@ -9,8 +9,8 @@ namespace ConstantAPI
         {
             // A new provider instance is created on every call, so nothing is cached between
             // calls.
-            IBasicAPI HelloAPI = DALFactory.Create();
-            return HelloAPI.GetMessage();
+            IBasicAPI provider = DALFactory.Create();
+            return provider.GetMessage();
         }
 
     }

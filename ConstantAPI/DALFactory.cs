@@ -12,10 +12,10 @@ namespace ConstantAPI
         internal static IBasicAPI Create()
         {
             // read provider and let dynamical call
-            string AssemblyPath = ConfigurationManager.AppSettings["basicProvider"];
-            string ClassNamespace = AssemblyPath + ".APIProvider";
-            Assembly asm = Assembly.Load(AssemblyPath);
-            return (IBasicAPI)asm.CreateInstance(ClassNamespace);
+            string assemblyName = ConfigurationManager.AppSettings["basicProvider"];
+            string className = assemblyName + ".APIProvider";
+            Assembly asm = Assembly.Load(assemblyName);
+            return (IBasicAPI)asm.CreateInstance(className);
         }
     }
 }

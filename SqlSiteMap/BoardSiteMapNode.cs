@@ -86,11 +86,11 @@ namespace SqlSiteMap
             string strChildNodesDisplayMode = prov.ConfigAttributes["boardSiteMapNode_ChildNodesDisplayMode"];
             this.SetChildNodesDisplayMode(strChildNodesDisplayMode);
 
-            strChildNodesDisplayMode = prov.ConfigAttributes["boardSiteMapNode_MaximumChildNodes"];
-            int temp;
+            string strMaximumChildNodes = prov.ConfigAttributes["boardSiteMapNode_MaximumChildNodes"];
+            int maximumChildNodes;
             // A missing or non-numeric setting keeps the default of 10.
-            if (int.TryParse(strChildNodesDisplayMode, out temp))
-                this._maximumChildNodes = temp;
+            if (int.TryParse(strMaximumChildNodes, out maximumChildNodes))
+                this._maximumChildNodes = maximumChildNodes;
 
             this.ParseParam();
             this.FillProperties();

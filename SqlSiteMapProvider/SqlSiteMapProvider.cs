@@ -182,11 +182,11 @@ namespace SqlSiteMapProvider
 
             foreach (DataRow row in dt.Rows)
             {
-                int Id = (int)row["id"];
+                int id = (int)row["id"];
                 string url = (string)row["url"];
                 // Same key rule as the root: an empty url falls back to the id so sibling keys
                 // stay distinct.
-                SsmSiteMapNode childNode = new SsmSiteMapNode(this, Id, (string.IsNullOrEmpty(url)) ? Id.ToString() : url);
+                SsmSiteMapNode childNode = new SsmSiteMapNode(this, id, (string.IsNullOrEmpty(url)) ? id.ToString() : url);
                 childNode.Url = url;
                 if (childNode.Url.Equals(string.Empty)) childNode.Url = null;
                 childNode.Title = (string)row["title"];
@@ -199,7 +199,7 @@ namespace SqlSiteMapProvider
                 AddNode(childNode, parentNode);
                 // Recursion is depth-first with one query per node; a parentId cycle in the data
                 // would recurse without end.
-                AddChildren(childNode, Id);
+                AddChildren(childNode, id);
             }
         }
         #endregion

@@ -37,28 +37,28 @@ namespace XmlSimpleLogProvider
                         log = sr.ReadToEnd();
 
             DataTable logTable = new DataTable();
-            DataColumn logRow = new DataColumn("PageName", typeof(string));
-            logTable.Columns.Add(logRow);
-            logRow = new DataColumn("UserIP", typeof(string));
-            logTable.Columns.Add(logRow);
-            logRow = new DataColumn("Time", typeof(DateTime));
-            logTable.Columns.Add(logRow);
+            DataColumn logColumn = new DataColumn("PageName", typeof(string));
+            logTable.Columns.Add(logColumn);
+            logColumn = new DataColumn("UserIP", typeof(string));
+            logTable.Columns.Add(logColumn);
+            logColumn = new DataColumn("Time", typeof(DateTime));
+            logTable.Columns.Add(logColumn);
 
-            XmlDocument log2 = new XmlDocument();
+            XmlDocument logDocument = new XmlDocument();
             // The file holds only a sequence of log elements with no root, so a root is wrapped
             // around the text before parsing; an empty file yields an empty table.
-            log2.LoadXml("<SimpleLog>" + log + "</SimpleLog>");
-            XmlNode xnl = log2.FirstChild.FirstChild;
-            while (xnl != null)
+            logDocument.LoadXml("<SimpleLog>" + log + "</SimpleLog>");
+            XmlNode entry = logDocument.FirstChild.FirstChild;
+            while (entry != null)
             {
                 DataRow dr = logTable.NewRow();
                 // Each element must carry all three attributes; a missing one throws when its
                 // Value is read.
-                dr["PageName"] = xnl.Attributes["PageName"].Value;
-                dr["UserIP"] = xnl.Attributes["UserIP"].Value;
-                dr["Time"] = DateTime.Parse(xnl.Attributes["Time"].Value);
+                dr["PageName"] = entry.Attributes["PageName"].Value;
+                dr["UserIP"] = entry.Attributes["UserIP"].Value;
+                dr["Time"] = DateTime.Parse(entry.Attributes["Time"].Value);
                 logTable.Rows.Add(dr);
-                xnl = xnl.NextSibling;
+                entry = entry.NextSibling;
             }
 
             return logTable.DefaultView;

@@ -338,35 +338,35 @@ namespace SqlServerStandIn
         }
 
         /// <summary>Reads a parameter's TYPE_INFO and value.</summary>
-        static object ReadValue(byte[] m, ref int at)
+        static object ReadValue(byte[] message, ref int at)
         {
-            byte type = m[at++];
+            byte type = message[at++];
             switch (type)
             {
                 case 0x26: case 0x68: case 0x6D: case 0x6F:
                     {
-                        int length = m[at + 1];
+                        int length = message[at + 1];
                         at += 2;
                         int start = at;
                         at += length;
                         if (length == 0) return null;
-                        if (type == 0x68) return m[start] != 0;
-                        if (type == 0x6D) return length == 8 ? BitConverter.ToDouble(m, start) : BitConverter.ToSingle(m, start);
+                        if (type == 0x68) return message[start] != 0;
+                        if (type == 0x6D) return length == 8 ? BitConverter.ToDouble(message, start) : BitConverter.ToSingle(message, start);
                         if (type == 0x6F)
-                            return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(m, start))
-                                .AddTicks((long)Math.Round(BitConverter.ToUInt32(m, start + 4) * (double)TimeSpan.TicksPerSecond / 300));
-                        return length == 8 ? BitConverter.ToInt64(m, start) : length == 4 ? BitConverter.ToInt32(m, start)
-                            : length == 2 ? (object)BitConverter.ToInt16(m, start) : (object)m[start];
+                            return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(message, start))
+                                .AddTicks((long)Math.Round(BitConverter.ToUInt32(message, start + 4) * (double)TimeSpan.TicksPerSecond / 300));
+                        return length == 8 ? BitConverter.ToInt64(message, start) : length == 4 ? BitConverter.ToInt32(message, start)
+                            : length == 2 ? (object)BitConverter.ToInt16(message, start) : (object)message[start];
                     }
                 case 0xE7: case 0xEF: case 0xA7: case 0xAF:
                     {
                         at += 2 + 5;
-                        int length = BitConverter.ToUInt16(m, at);
+                        int length = BitConverter.ToUInt16(message, at);
                         at += 2;
                         if (length == 0xFFFF) return null;
                         at += length;
-                        return (type & 0x40) != 0 ? Encoding.Unicode.GetString(m, at - length, length)
-                            : Encoding.GetEncoding(1252).GetString(m, at - length, length);
+                        return (type & 0x40) != 0 ? Encoding.Unicode.GetString(message, at - length, length)
+                            : Encoding.GetEncoding(1252).GetString(message, at - length, length);
                     }
                 default:
                     throw new NotSupportedException("The stand-in does not take parameters of TDS type 0x" + type.ToString("X2") + ".");
