@@ -15,9 +15,8 @@ namespace SimpleProvider
          // Throws if the configured name is missing or cannot be resolved, so a bad setting fails
          // here instead of returning null.
          Type t = Type.GetType(providerType, true);
-          // The type needs a public parameterless constructor.
-          ServiceProviderBase providerBase=(ServiceProviderBase)Activator.CreateInstance(t);
-         return providerBase;
+         // The type needs a public parameterless constructor.
+         return (ServiceProviderBase)Activator.CreateInstance(t);
       }
    }
 }

@@ -230,7 +230,7 @@ namespace SqlSiteMapProvider
         /// <param name="provider"></param>
         public static void UpdateSiteMap(SiteMapProvider provider)
         {
-            ((SqlSiteMapProvider)(object)provider).UpdateSiteMap();
+            ((SqlSiteMapProvider)provider).UpdateSiteMap();
         }
         /// <summary>
         /// 인자로 받은 프로바이더의 연결문자열 명칭을 반환하는 메서드
@@ -240,7 +240,7 @@ namespace SqlSiteMapProvider
         public static string GetConnectionStringName(SiteMapProvider provider)
         {
             // The cast throws InvalidCastException when the provider is not a SqlSiteMapProvider.
-            return ((SqlSiteMapProvider)(object)provider).ConnectionStringName;
+            return ((SqlSiteMapProvider)provider).ConnectionStringName;
         }
     }
     #endregion    

@@ -356,7 +356,7 @@ namespace SqlServerStandIn
                             return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(message, start))
                                 .AddTicks((long)Math.Round(BitConverter.ToUInt32(message, start + 4) * (double)TimeSpan.TicksPerSecond / 300));
                         return length == 8 ? BitConverter.ToInt64(message, start) : length == 4 ? BitConverter.ToInt32(message, start)
-                            : length == 2 ? (object)BitConverter.ToInt16(message, start) : (object)message[start];
+                            : length == 2 ? BitConverter.ToInt16(message, start) : (object)message[start];
                     }
                 case 0xE7: case 0xEF: case 0xA7: case 0xAF:
                     {
