@@ -40,7 +40,7 @@ namespace SqlSiteMap
         ///        &lt;siteMap defaultProvider="GeneralSiteMapProvider"&gt;
         ///            &lt;providers&gt;
         ///                &lt;add name="GeneralSiteMapProvider" 
-        ///                    Type="SqlSiteMap.GeneralSiteMapProvider" 
+        ///                    type="SqlSiteMap.GeneralSiteMapProvider" 
         ///                    connectionStringName="MainDB"
         ///                    boardRelativeDirectory="/MVC2/Board/" /&gt;
         ///            &lt;/providers&gt;
