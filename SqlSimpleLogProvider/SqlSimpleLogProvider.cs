@@ -24,10 +24,10 @@ namespace SqlSimpleLogProvider
 
         public override ICollection GetLogList()
         {
-            string command = "SELECT * FROM SimpleLog";
+            string commandText = "SELECT * FROM SimpleLog";
             IDbConnection connection = new System.Data.SqlClient.SqlConnection(_connectionString);
             IDbCommand dbCommand = new System.Data.SqlClient.SqlCommand();
-            dbCommand.CommandText = command;
+            dbCommand.CommandText = commandText;
             dbCommand.Connection = connection;
             IDbDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter();
             adapter.SelectCommand = dbCommand;
@@ -40,11 +40,11 @@ namespace SqlSimpleLogProvider
 
         public override void WriteLog(string pageName, string userHostAddress)
         {
-            string command = "INSERT INTO SimpleLog(PageName, UserIP, Time) VALUES (@pageName, @userIP, @time)";
+            string commandText = "INSERT INTO SimpleLog(PageName, UserIP, Time) VALUES (@pageName, @userIP, @time)";
             IDbConnection connection = new System.Data.SqlClient.SqlConnection(_connectionString);
             IDbCommand dbCommand = new System.Data.SqlClient.SqlCommand();
             
-            dbCommand.CommandText = command;
+            dbCommand.CommandText = commandText;
             dbCommand.Connection = connection;
 
             // Values longer than 100 characters here, or 20 for the IP, are cut to the parameter
